@@ -1,0 +1,51 @@
+using System.Linq;
+using System.Text;
+using System.IO;
+
+namespace CommTools
+{
+    /// <summary>
+    /// Appends text to a file that other writers may be appending to at the same time.
+    /// </summary>
+    public class FileShareReadWrite
+    {
+        public static void ShareWriteAppend( string content, string FileName)
+        {
+            bool writeSuccess = false;
+            int tryCount = 0;
+            // Up to 20 attempts with a 100 ms pause after each failed write, about two seconds in
+            // all.
+            while (writeSuccess == false && tryCount < 20)
+            {
+                // Opening sits outside the try, so a failure to open throws straight to the caller
+                // without any retry.
+                FileStream fs = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.Write);
+                try
+                {
+                    if (fs.CanWrite)
+                    {
+                        // A CRLF is always added, so each call writes exactly one line in UTF-8
+                        // without BOM.
+                        byte[] datas = Encoding.UTF8.GetBytes(content + "\r\n");
+                        if (datas.Length > 0)
+                        {
+                            fs.Write(datas, 0, datas.Length);
+                            fs.Flush();
+                        }
+                        writeSuccess = true;
+                    }
+                }
+                catch
+                {
+                    System.Threading.Thread.Sleep(100);
+                    tryCount++;
+                }
+                finally
+                {
+                    fs.Close();
+                    fs.Dispose();
+                }
+            }
+        }
+    }
+}
