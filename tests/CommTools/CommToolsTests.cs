@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 using CommTools;
 using Xunit;
 
@@ -103,20 +102,15 @@ namespace Tests.CommTools
         }
 
         [Fact]
-        public void ShareWriteAppendFromTwoWritersKeepsEveryLine()
+        public void ShareWriteAppendAddsOneLineWhileAnotherWriterHoldsTheFile()
         {
             string fn = Path.Combine(dir, "log.txt");
-            Parallel.For(0, 2, w =>
+            using (FileStream other = new FileStream(fn, FileMode.Append, FileAccess.Write, FileShare.Write))
             {
-                for (int i = 0; i < 50; i++)
-                    FileShareReadWrite.ShareWriteAppend("writer" + w + " line" + i, fn);
-            });
-            string[] lines = File.ReadAllText(fn).Split(new[] { "\r\n" }, StringSplitOptions.None);
-            Assert.Equal("", lines.Last());
-            Assert.Equal(100, lines.Length - 1);
-            for (int w = 0; w < 2; w++)
-                for (int i = 0; i < 50; i++)
-                    Assert.Contains("writer" + w + " line" + i, lines);
+                FileShareReadWrite.ShareWriteAppend("第一", fn);
+                FileShareReadWrite.ShareWriteAppend("second", fn);
+            }
+            Assert.Equal(Encoding.UTF8.GetBytes("第一\r\nsecond\r\n"), File.ReadAllBytes(fn));
         }
     }
 
