@@ -360,6 +360,16 @@ namespace SmartControlLib
             }
         }
 
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
+        }
+
         /// <summary>
         /// NewSubDevice - 官데IDeviceDI뚤蹶뵀갛홍밟잿눔鯤소，뎠놓row.DeviceID=row.DeviceID
         /// </summary>

@@ -358,6 +358,16 @@ namespace SmartControlLib
             StreamReadWrite.WriteString(bw, this.whitelist);
         }
 
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
+        }
+
         /// <summary>
         /// Display form, e.g. "AO(3)-[2]-pump(main)": type, id, DotPlace in brackets, then the two
         /// descriptions.

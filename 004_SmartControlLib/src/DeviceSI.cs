@@ -327,6 +327,16 @@ namespace SmartControlLib
             StreamReadWrite.WriteString(bw, this.whitelist);
         }
 
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
+        }
+
         /// <summary>
         /// Display form shows StreamType in the brackets where the analog device shows DotPlace.
         /// </summary>

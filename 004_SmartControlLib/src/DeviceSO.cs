@@ -215,10 +215,6 @@ namespace SmartControlLib
             }
         }
         public event StreamDataChanged OnStreamDataChanged;
-        /// <summary>
-        /// UnitName is not set here, so it stays null until assigned or loaded, unlike the other
-        /// sub-devices.
-        /// </summary>
         public DeviceSO()
         {
             this.SDID = 0;
@@ -228,6 +224,7 @@ namespace SmartControlLib
             this.streamtype = SmartControlLib.StreamType.TEXT;
             this.controldescription = "";
             this.Picture = "";
+            this.UnitName = "";
             this.x = (this.y = (this.z = 0.0));
             this.blacklist = "";
             this.whitelist = "";
@@ -276,6 +273,16 @@ namespace SmartControlLib
             StreamReadWrite.WriteString(bw, this.controldescription);
             StreamReadWrite.WriteString(bw, this.blacklist);
             StreamReadWrite.WriteString(bw, this.whitelist);
+        }
+
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
         }
 
         public override string ToString()

@@ -5,14 +5,6 @@ using System.IO;
 namespace SmartControlLib
 {
     /// <summary>
-    /// Implementers must read fields back in exactly the order they were written.
-    /// </summary>
-    public interface IWriteReadInterface
-    {
-        void WriteToStream(BinaryWriter bw);
-        void ReadFromStream(BinaryReader br);
-    }
-    /// <summary>
     /// did selects a device; sdid selects a single point within that device.
     /// </summary>
     public interface ISubDeviceSystemMethod

@@ -218,6 +218,16 @@ namespace SmartControlLib
             StreamReadWrite.WriteString(bw, this.blacklist);
             StreamReadWrite.WriteString(bw, this.whitelist);
         }
+
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
+        }
         #endregion
 
         public event DigitalDataChanged OnDigitalDataChanged;
@@ -478,6 +488,16 @@ namespace SmartControlLib
 
             StreamReadWrite.WriteString(bw, this.blacklist);
             StreamReadWrite.WriteString(bw, this.whitelist);
+        }
+
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
         }
 
         public event DigitalDataChanged OnDigitalDataChanged;
@@ -768,6 +788,16 @@ namespace SmartControlLib
 
             StreamReadWrite.WriteString(bw, this.blacklist);
             StreamReadWrite.WriteString(bw, this.whitelist);
+        }
+
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
         }
         #endregion
 

@@ -201,6 +201,7 @@ namespace SmartControlLib
         public MonitorSystemBase(string _filename)
         {
             FileName = _filename;
+            Description = "";
             DeviceSystems = new List<IDeviceSystemBase>();
 
             // DeviceSystems must already exist here, because reading clears and fills it. CommType

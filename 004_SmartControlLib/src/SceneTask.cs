@@ -120,6 +120,7 @@ namespace SmartControlLib
             ditem.AppId = sitem.AppId;
             ditem.DSID = sitem.DSID;
             ditem.SSID = sitem.SSID;
+            ditem.DevieID = sitem.DevieID;
             ditem.DeviceType = sitem.DeviceType;
             ditem.SubDevieID = sitem.SubDevieID;
             ditem.DelayTime = sitem.DelayTime;
@@ -211,6 +212,16 @@ namespace SmartControlLib
             StreamReadWrite.WriteInt(bw, (byte)DeviceType);
             StreamReadWrite.WriteInt(bw, DelayTime);
             StreamReadWrite.WriteString(bw, Action);
+        }
+
+        public byte[] GetBytes()
+        {
+            return StreamReadWrite.GetBytes(this);
+        }
+
+        public void ReadFromBuffer(byte[] buffer)
+        {
+            StreamReadWrite.ReadFromBuffer(this, buffer);
         }
 
         /// <summary>

@@ -245,6 +245,24 @@ namespace SmartControlLib
             }
             catch { return ""; }
         }
+        /// <summary>
+        /// GetBytes/ReadFromBuffer of the sub-devices and task items: their own stream layout over a
+        /// MemoryStream, as MonitorSystemBase does.
+        /// </summary>
+        internal static byte[] GetBytes(IWriteReadInterface item)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms, Encoding.UTF8);
+            item.WriteToStream(bw);
+            bw.Close();
+            return ms.ToArray();
+        }
+        internal static void ReadFromBuffer(IWriteReadInterface item, byte[] buffer)
+        {
+            BinaryReader br = new BinaryReader(new MemoryStream(buffer), Encoding.UTF8);
+            item.ReadFromStream(br);
+            br.Close();
+        }
         public static Boolean ReadBoolean(BinaryReader reader)
         {
             try

@@ -132,6 +132,7 @@ namespace SmartControlLib
 
         public TimedTaskItem()
         {
+            TaskName = "";
             RunTime = new List<TimeRange>();
         }
 

@@ -53,7 +53,11 @@ namespace SmartControlLib
         /// <summary>
         /// 开关量输入的开关类型为常闭。
         /// </summary>
-        Close = 1
+        Close = 1,
+        /// <summary>
+        /// 开关类型为切换（点击切换）。
+        /// </summary>
+        SW = 2
     }
     /// <summary>
     /// 流数据内容的类型，由它确定如何处理流中的数据
