@@ -57,7 +57,7 @@ namespace LordeTia
         private int SSMMStringToMs(string ssmmm)
         {
             //自通用字串格式ss.mmm转化为不定型数值格式ms
-            string[] sec = ssmmm.Split(new char[] { '.', '：' });
+            string[] sec = ssmmm.Split(new char[] { '.', '．' });
             if (sec.Length == 1)
             {
                 int s = 0;
