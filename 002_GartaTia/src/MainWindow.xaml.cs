@@ -924,8 +924,8 @@ namespace GartaTia
             lbDate.Text = DateWeekTool.DateToStr(DateTime.Now.Date);
             lbWeek.Text = DateWeekTool.GetWeekString(DateTime.Now.Date);
             lbplayedCounts.Text = playedCounts.ToString() + "/" + playCounts.ToString();
-            DealVoice(nows);
-            DealClock(nows);
+            DealVoice(currentSecond);
+            DealClock(currentSecond);
             AutoLoadPlaylist();
             ShowInfo();
         }
