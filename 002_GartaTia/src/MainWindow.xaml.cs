@@ -935,7 +935,6 @@ namespace GartaTia
             int next = VoiceArrived(second);
             if (next < 0) return;
             PlayVoice(VoicePlaylist.Items[next]);
-            IsPlayingVoice = true;
 
         }
 
@@ -944,7 +943,6 @@ namespace GartaTia
             int next = ClcokArrived(second);
             if (next < 0) return;
             PlayClock(clockPlan.Items[next]);
-            IsPlayingClock = true;
         }
 
         private void AutoLoadPlaylist()
