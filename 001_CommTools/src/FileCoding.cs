@@ -16,12 +16,12 @@ namespace CommTools
         /// <returns>文件的编码类型</returns>
         public static System.Text.Encoding GetType(string FILE_NAME)
         {
-            // The stream is not closed if detection throws, which the UTF-8 check can do on a
-            // truncated trailing sequence.
-            FileStream fs = new FileStream(FILE_NAME, FileMode.Open, FileAccess.Read);
-            Encoding r = GetType(fs);
-            fs.Close();
-            return r;
+            using (FileStream fs = new FileStream(FILE_NAME, FileMode.Open, FileAccess.Read))
+            {
+                Encoding r = GetType(fs);
+                fs.Close();
+                return r;
+            }
         }
         public static Encoding GetType(FileStream fs)
         {
@@ -43,11 +43,11 @@ namespace CommTools
             {
                 reVal = Encoding.UTF8;
             }
-            else if (ss.Length >= 3 && ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss.Length >= 2 && ss[0] == 0xFE && ss[1] == 0xFF)
             {
                 reVal = Encoding.BigEndianUnicode;
             }
-            else if (ss.Length >= 3 && ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss.Length >= 2 && ss[0] == 0xFF && ss[1] == 0xFE)
             {
                 reVal = Encoding.Unicode;
             }
@@ -97,11 +97,10 @@ namespace CommTools
                     charByteCounter--;
                 }
             }
-            // Data ending mid-sequence throws instead of returning false, so callers see an
-            // exception.
+            // Data ending mid-sequence is not UTF-8.
             if (charByteCounter > 1)
             {
-                throw new Exception("非预期的byte格式");
+                return false;
             }
             return true;
         }

@@ -75,8 +75,8 @@ namespace Tests.CommTools
             string fn = Write("a.txt", new byte[] { 0xEF, 0xBB, 0xBF }.Concat(text).ToArray());
             Assert.Equal(new[] { "第一行", "second", "third" }, Utility.LoadTextFile(fn));
             Assert.Null(Utility.LoadTextFile(Path.Combine(dir, "missing.txt")));
-            // A UTF-8 sequence cut off at the end makes the detection throw; the loader gives null.
-            Assert.Null(Utility.LoadTextFile(Write("cut.txt", 0x41, 0xE4, 0xB8)));
+            // A UTF-8 sequence cut off at the end is not UTF-8: the text is read in the ANSI code page.
+            Assert.StartsWith("A", Utility.LoadTextFile(Write("cut.txt", 0x41, 0xE4, 0xB8)).Single());
         }
 
         [Fact]
@@ -88,6 +88,14 @@ namespace Tests.CommTools
             Assert.Equal(Encoding.BigEndianUnicode, FileCoding.GetType(Write("be.txt", 0xFE, 0xFF, 0x00, 0x41)));
             // "中文" in GB2312 is not valid UTF-8 and falls back to the ANSI code page.
             Assert.Equal(Encoding.Default, FileCoding.GetType(Write("gb.txt", 0xD6, 0xD0, 0xCE, 0xC4)));
+        }
+
+        [Fact]
+        public void GetTypeKnowsUtf16ByItsByteOrderMarkWhateverTheFirstCharacter()
+        {
+            // "中" after the byte order mark.
+            Assert.Equal(Encoding.Unicode, FileCoding.GetType(Write("le.txt", 0xFF, 0xFE, 0x2D, 0x4E)));
+            Assert.Equal(Encoding.BigEndianUnicode, FileCoding.GetType(Write("be.txt", 0xFE, 0xFF, 0x4E, 0x2D)));
         }
 
         [Fact]
