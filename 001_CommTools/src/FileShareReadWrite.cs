@@ -17,11 +17,12 @@ namespace CommTools
             // all.
             while (writeSuccess == false && tryCount < 20)
             {
-                // Opening sits outside the try, so a failure to open throws straight to the caller
-                // without any retry.
-                FileStream fs = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.Write);
+                // A failure to open, e.g. while another writer holds the file without sharing, is
+                // retried like a failed write.
+                FileStream fs = null;
                 try
                 {
+                    fs = new FileStream(FileName, FileMode.Append, FileAccess.Write, FileShare.Write);
                     if (fs.CanWrite)
                     {
                         // A CRLF is always added, so each call writes exactly one line in UTF-8
@@ -42,8 +43,11 @@ namespace CommTools
                 }
                 finally
                 {
-                    fs.Close();
-                    fs.Dispose();
+                    if (fs != null)
+                    {
+                        fs.Close();
+                        fs.Dispose();
+                    }
                 }
             }
         }

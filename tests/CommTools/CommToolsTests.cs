@@ -120,6 +120,16 @@ namespace Tests.CommTools
             }
             Assert.Equal(Encoding.UTF8.GetBytes("第一\r\nsecond\r\n"), File.ReadAllBytes(fn));
         }
+
+        [Fact]
+        public void ShareWriteAppendWaitsForAWriterThatDoesNotShare()
+        {
+            string fn = Path.Combine(dir, "held.txt");
+            FileStream other = new FileStream(fn, FileMode.Append, FileAccess.Write, FileShare.Read);
+            System.Threading.Tasks.Task.Delay(300).ContinueWith(t => other.Dispose());
+            FileShareReadWrite.ShareWriteAppend("after", fn);
+            Assert.Equal(Encoding.UTF8.GetBytes("after\r\n"), File.ReadAllBytes(fn));
+        }
     }
 
     public class HexTests
