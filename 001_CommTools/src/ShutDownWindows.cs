@@ -42,6 +42,8 @@ namespace CommTools
         internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall, ref TokPriv1Luid newst, int len, IntPtr prev, IntPtr relen);
         [DllImport("user32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool ExitWindowsEx(int DoFlag, int rea);
+        [DllImport("kernel32.dll", ExactSpelling = true, SetLastError = true)]
+        internal static extern bool CloseHandle(IntPtr h);
         /// <summary>
         /// Enables the shutdown privilege on the process token, then asks Windows to end the
         /// session with the given flags.
@@ -62,6 +64,7 @@ namespace CommTools
             ok = AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
             // The reason code passed is 0.
             ok = ExitWindowsEx(DoFlag, 0);
+            CloseHandle(htok);
         }
         /// <summary>
         /// 重启系统

@@ -1,11 +1,11 @@
 /*
- * Stand-in for the Win32 entry points that CommTools.ShutDownWindows calls (kernel32 GetCurrentProcess,
- * advapi32 OpenProcessToken / LookupPrivilegeValue / AdjustTokenPrivileges, user32 ExitWindowsEx), so that
- * its jobs run under Mono on Linux. A device-level stand-in: it never shuts the machine down or ends a
- * session. ExitWindowsEx appends "flags reason" as one line to the file named by the environment
- * variable EXITWINDOWSEX_LOG (when set) and reports success.
+ * Stand-in for the Win32 entry points that CommTools.ShutDownWindows calls (kernel32 GetCurrentProcess /
+ * CloseHandle, advapi32 OpenProcessToken / LookupPrivilegeValue / AdjustTokenPrivileges, user32
+ * ExitWindowsEx), so that its jobs run under Mono on Linux. A device-level stand-in: it never shuts the
+ * machine down or ends a session. ExitWindowsEx appends "flags reason" as one line to the file named by the
+ * environment variable EXITWINDOWSEX_LOG (when set) and reports success.
  * Built as libuser32.so and libadvapi32.so (found by Mono on LD_LIBRARY_PATH); kernel32.dll is captured
- * by Mono's own dllmap, so GetCurrentProcess resolves when this library is in LD_PRELOAD.
+ * by Mono's own dllmap, so GetCurrentProcess and CloseHandle resolve when this library is in LD_PRELOAD.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -16,6 +16,11 @@ typedef void *HANDLE;
 HANDLE GetCurrentProcess(void)
 {
     return (HANDLE)-1; /* the pseudo handle Windows gives for the current process */
+}
+
+BOOL CloseHandle(HANDLE handle)
+{
+    return 1;
 }
 
 BOOL OpenProcessToken(HANDLE process, int access, HANDLE *token)
