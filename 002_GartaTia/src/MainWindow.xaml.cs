@@ -2459,9 +2459,9 @@ namespace GartaTia
    
         private bool MakeConnection(string sIP, string Port)
         {
-            System.Net.IPAddress Rip = System.Net.IPAddress.Parse(sIP);
             try
             {
+                System.Net.IPAddress Rip = System.Net.IPAddress.Parse(sIP);
                 tcpClient = new MyTcpClient(new System.Net.IPAddress[] { Rip}, int.Parse(Port), (System.Net.IPEndPoint)null, flag, Encoding.UTF8, true);
                 tcpClient.tcpClient.ReceiveBufferSize = this.MaxBufferSize;
                 tcpClient.tcpClient.SendBufferSize = this.MaxBufferSize;
