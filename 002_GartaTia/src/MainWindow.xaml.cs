@@ -2856,7 +2856,7 @@ namespace GartaTia
             try
             {
                 string strvalue = "";
-                if (mAudioPlayer == null) strvalue = "-1";
+                if (mAudioPlayer == null || CurrentPlayItem == null) strvalue = "-1";
                 else strvalue = CurrentPlayItem.SN.ToString();
                 strvalue += "," + ((int)sliderVol.Value).ToString();
                 strvalue += "," + (cbAudioDevices.SelectedIndex + 1).ToString();                
