@@ -1631,7 +1631,7 @@ namespace GartaTia
             nextitem.FileName = curItem.FileName;
             nextitem.Used = curItem.Used;
             nextitem.Volume = curItem.Volume;
-            editMusics.Items.Insert(currentIndex, nextitem);
+            editMusics.Items.Insert(currentIndex > prevRowIndex ? currentIndex + 1 : currentIndex, nextitem);
             editMusics.Items.Remove(curItem);
             editMusics.SetNumber();
             dgMusic.ItemsSource = null;
