@@ -2164,7 +2164,7 @@ namespace GartaTia
                         continue;
                     }
                     string key = "SYSTEM\\CurrentControlSet\\Control\\Network\\{4D36E972-E325-11CE-BFC1-08002BE10318}\\" + s.Id + "\\Connection";
-                    Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, false);
+                    using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, false))
                     if (rk != null)
                     {
                         string PnpInstanceID = rk.GetValue("PnpInstanceID", "").ToString();
