@@ -43,6 +43,8 @@ namespace LordeTia
         BufferedWaveProvider bufferedWaveProvider;
         public IWavePlayer waveOutMic;
         public FadeInOutSampleProvider fadeInOutMic;
+        // Set while an output opened with play-at-once false has not been started; Resume starts it.
+        bool waitResume, waitResumeNotify, waitResumeMic;
         #endregion
 
         #region Public properties
@@ -267,7 +269,7 @@ namespace LordeTia
         }
         public void Fade(int percent,int ms = 200)
         {
-            if (waveOutMic != null)
+            if (waveOutMic != null && volumeControl != null)
             {
                 // Moves the microphone input mixer level, not the monitor stream gain. Percent is
                 // 0..100 here, while the fades take a 0..1 factor.
@@ -320,19 +322,21 @@ namespace LordeTia
             bool result = false;
             if (waveOutMic != null)
             {
-                if (waveOutMic.PlaybackState == PlaybackState.Paused || waveOutMic.PlaybackState == PlaybackState.Playing)
+                if (waveOutMic.PlaybackState == PlaybackState.Paused || waveOutMic.PlaybackState == PlaybackState.Playing || waitResumeMic)
                 {
+                    waitResumeMic = false;
                     waveOutMic.Play();
                     fadeInOutMic.BeginFadeTo(50, 1.0f);
                 }
                 // Puts the microphone level back, since Fade may have changed it.
-                volumeControl.Percent = MicrophoneLevel;
+                if (volumeControl != null) volumeControl.Percent = MicrophoneLevel;
                 result = true;
             }
             if (waveOut != null)
             {
-                if (waveOut.PlaybackState == PlaybackState.Paused || waveOut.PlaybackState == PlaybackState.Playing)
+                if (waveOut.PlaybackState == PlaybackState.Paused || waveOut.PlaybackState == PlaybackState.Playing || waitResume)
                 {
+                    waitResume = false;
                     waveOut.Play();
                     fadeInOut.BeginFadeTo(300, volFactor);
                     result = true;
@@ -340,8 +344,9 @@ namespace LordeTia
             }
             if (waveOutNotify != null)
             {
-                if (waveOutNotify.PlaybackState == PlaybackState.Paused || waveOutNotify.PlaybackState == PlaybackState.Playing)
+                if (waveOutNotify.PlaybackState == PlaybackState.Paused || waveOutNotify.PlaybackState == PlaybackState.Playing || waitResumeNotify)
                 {
+                    waitResumeNotify = false;
                     waveOutNotify.Play();
                     fadeInOutNotify.BeginFadeTo(300, volFactorVoice);
                     result = true;
@@ -431,6 +436,7 @@ namespace LordeTia
         /// </summary>
         private void CloseWaveOut()
         {
+            waitResume = false;
             try
             {
                 if (waveOut != null)
@@ -564,6 +570,7 @@ namespace LordeTia
                     SetDeviceVolume(audioDevice,Volume);
                 }
 
+                waitResume = !playAtonce;
                 if (playAtonce) // PlayAudioFile
                 {
                     waveOut.Play();
@@ -615,6 +622,7 @@ namespace LordeTia
         }
         private void CloseVoiceOut()
         {
+            waitResumeNotify = false;
             try
             {
                 if (waveOutNotify != null)
@@ -746,6 +754,7 @@ namespace LordeTia
                     catch { }
                 }
 
+                waitResumeNotify = !playAtonce;
                 if (playAtonce) //PlayText
                 {
                     waveOutNotify.Play();                    
@@ -933,6 +942,7 @@ namespace LordeTia
             
             waveOutMic.Init(fadeInOutMic);
             
+            waitResumeMic = !playAtOnce;
             if (playAtOnce)
             {
                 waveOutMic.Play();
@@ -962,6 +972,7 @@ namespace LordeTia
          /// </summary>
          public void StopMicMonitor()
         {
+            waitResumeMic = false;
             if (waveIn != null)
             {
                 waveIn.StopRecording();
