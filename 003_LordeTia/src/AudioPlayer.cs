@@ -200,9 +200,11 @@ namespace LordeTia
             }
             try
             {
-                var reader = new AudioFileReader(audioFile);
-                TimeSpan timeLength = reader.TotalTime;
-                return (int)timeLength.TotalMilliseconds;
+                using (var reader = new AudioFileReader(audioFile))
+                {
+                    TimeSpan timeLength = reader.TotalTime;
+                    return (int)timeLength.TotalMilliseconds;
+                }
             }
             catch
             {
@@ -689,7 +691,7 @@ namespace LordeTia
 
         /// <summary>
         /// Synthesis finishes before any output exists, so long text delays the return. The earlier
-        /// notice stream is replaced without being closed here.
+        /// notice output is stopped and closed first.
         /// </summary>
         public bool PlayText(String stxt,int startTime,bool playAtonce=true)
         {
@@ -697,6 +699,7 @@ namespace LordeTia
             {
                 return false;
             }
+            CloseVoiceOut();
 
             //语音播放的通知音频设备的初始化，此功能其他的subSysytem如果需要此语音通知功能，可以使用本组I/O接口+SpeechSynthesizer + VoiceInfo组合使用         
             if (notifysynth != null) notifysynth.Dispose();
@@ -804,6 +807,7 @@ namespace LordeTia
             speech = null;
             stream.Position = 0;
             hintReader = new WaveFileReader(stream);
+            if (waveOutHint != null) waveOutHint.Dispose();
             if (Environment.OSVersion.Version.Major >= 6)
             {
                 waveOutHint = new WasapiOut(audioDevice, AudioClientShareMode.Shared, false, 100);
@@ -818,8 +822,7 @@ namespace LordeTia
                 woutXP.DesiredLatency = 100;
                 waveOutHint = woutXP;
             }
-            // Each call makes a new hint output and does not stop the previous one, so hints can
-            // overlap, and StopPlayHint reaches only the newest.
+            // Each call stops and closes the previous hint output before making a new one.
             waveOutHint.Init(hintReader);
             waveOutHint.Play();//这个没有平滑淡入效果
             // The handler is attached after Play. A hint that ends immediately could stop before
@@ -908,6 +911,7 @@ namespace LordeTia
             {
                 return false;
             }
+            StopMicMonitor();
             waveIn = new WaveIn();
             waveIn.DeviceNumber = micdevice;
             // 50 ms capture buffers and 50 ms output latency keep the monitor delay low. The
