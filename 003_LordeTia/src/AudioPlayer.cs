@@ -238,12 +238,12 @@ namespace LordeTia
         }
         private void SetDeviceVolume(MMDevice device, String HundredStr)
         { //暂不考虑非MMDevice设备
-            // TryParse overwrites this starting value with 0 when parsing fails. Unparsable text
-            // therefore sets the volume to 0, not the current level.
+            // Unparsable text keeps the current level.
             float percent = device.AudioEndpointVolume.MasterVolumeLevelScalar;
-            if (float.TryParse(HundredStr, out percent))
+            float parsed;
+            if (float.TryParse(HundredStr, out parsed))
             {
-                percent = percent / 100.0f;
+                percent = parsed / 100.0f;
             }
             SetDeviceVolume(device, percent);
         }
