@@ -251,12 +251,13 @@ namespace SmartControlLib
 
 
         /// <summary>
-        /// Only releases the view and handle when Init fully succeeded.
+        /// Only releases the view and handle when Init fully succeeded, and only once.
         /// </summary>
         public void Close()
         {
             if (m_ok)
             {
+                m_ok = false;
                 UnmapViewOfFile(m_pwData);
                 CloseHandle(m_hSharedMemoryFile);//关闭共享文件句柄
             }
@@ -279,14 +280,14 @@ namespace SmartControlLib
         {
             if (MessageQueue.Exists(mqnotifyfn))
             {
-                MQNotify.GetAllMessages();
+                MQNotify.Purge();
             }
         }
         public void ClearMessageMQ()
         {
             if (MessageQueue.Exists(mqmessagefn))
             {
-                MQMessage.GetAllMessages();
+                MQMessage.Purge();
             }
         }
         public void ObjectToShareMemory(Object struncture)
@@ -360,14 +361,14 @@ namespace SmartControlLib
             try
             {
                 mutexshare.WaitOne();
-                System.Messaging.Message m = MQMessage.Receive(new TimeSpan(0,0,0,0,ms));
-                mutexshare.ReleaseMutex();
+                System.Messaging.Message m;
+                try { m = MQMessage.Receive(new TimeSpan(0,0,0,0,ms)); }
+                finally { mutexshare.ReleaseMutex(); }
                 if (m == null) return null;
                 return IotDictionary.ConvertBytesToIotDictionary(ReadByteArrayBody(m), flag);
             }
             catch
             {
-                mutexshare.ReleaseMutex();
                 return null;
             }
 
@@ -409,14 +410,14 @@ namespace SmartControlLib
             try
             {
                 mutex.WaitOne();
-                System.Messaging.Message m = MQNotify.Receive(new TimeSpan(0, 0, 0, 0, ms));
-                mutex.ReleaseMutex();
+                System.Messaging.Message m;
+                try { m = MQNotify.Receive(new TimeSpan(0, 0, 0, 0, ms)); }
+                finally { mutex.ReleaseMutex(); }
                 if (m == null) return null;
                 return IotDictionary.ConvertBytesToIotDictionary(ReadByteArrayBody(m), flag);
             }
             catch
             {
-                mutex.ReleaseMutex();
                 return null;
             }
 
@@ -689,8 +690,8 @@ namespace SmartControlLib
         }
 
         /// <summary>
-        /// Returns false when the limit is reached, the appid is already listed, or a mutex cannot
-        /// be created. The channel is listed only when the shared block mapped.
+        /// Returns false when the limit is reached, the appid is already listed, a mutex cannot
+        /// be created, or the shared block did not map; the channel is listed only when it mapped.
         /// </summary>
         public bool AddOneSmartHome(int appid)
         {
@@ -724,7 +725,7 @@ namespace SmartControlLib
                 SmartHomeChannels.Add(a);
                 ShareMemorys.Add(s);
             }
-            return true;
+            return s.m_ok;
         }
         public void NotifyDMP(int index, IotDictionary json)
         {
@@ -816,6 +817,7 @@ namespace SmartControlLib
             }
             catch
             { }
+            ShareMemorys[index].Close();
             SmartHomeChannels.RemoveAt(index);
             ShareMemorys.RemoveAt(index);
         }
@@ -831,9 +833,9 @@ namespace SmartControlLib
         /// <summary>
         /// Field order must match LoadFromFile exactly: a count, then per channel appid,
         /// description, three booleans, five strings, Port, DeviceId, bServer, serverIP, CommMode.
-        /// FileMode.Create truncates any existing file.
+        /// FileMode.Create truncates any existing file. Returns false when writing fails.
         /// </summary>
-        public void SaveToFile()
+        public bool SaveToFile()
         {
             FileStream fs =null;
             try
@@ -862,11 +864,12 @@ namespace SmartControlLib
                 }
                 bw.Close();bw.Dispose();
                 fs.Close();fs.Dispose();
-
+                return true;
             }
             catch 
             {
                 if (fs != null) fs.Dispose();
+                return false;
             }
         }
         public void LoadFromFile()

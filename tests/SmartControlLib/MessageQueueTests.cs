@@ -23,6 +23,8 @@ namespace Tests.SmartControlLib
             // ShareMemory.Init cannot finish under Mono, so the queue is made here.
             share.mqnotifyfn = @".\Private$\" + Guid.NewGuid().ToString("N") + "Notify";
             MessageQueue.Create(share.mqnotifyfn);
+            share.mqmessagefn = @".\Private$\" + Guid.NewGuid().ToString("N") + "Message";
+            MessageQueue.Create(share.mqmessagefn);
             apps.SmartHomeChannels.Add(new SmartHomeChannel { appid = 7 });
             apps.ShareMemorys.Add(share);
         }
@@ -30,6 +32,7 @@ namespace Tests.SmartControlLib
         public void Dispose()
         {
             MessageQueue.Delete(share.mqnotifyfn);
+            MessageQueue.Delete(share.mqmessagefn);
             File.Delete(scene);
         }
 
@@ -68,6 +71,26 @@ namespace Tests.SmartControlLib
             Assert.Equal("505,7,1,2,3,4,DO,1", render(share.GetNotify(2000)));
             Assert.Equal("505,7,5,6,8,9,SO,vol=30", render(share.GetNotify(2000)));
             Assert.Null(share.GetNotify(300));
+        }
+
+        [Fact]
+        public void ABodyThatIsNotAByteArrayGivesNull()
+        {
+            foreach (string fn in new[] { share.mqnotifyfn, share.mqmessagefn })
+                new MessageQueue(fn) { Formatter = new BinaryMessageFormatter() }.Send("text");
+            Assert.Null(share.GetNotify(2000));
+            Assert.Null(share.GetMessage(2000));
+        }
+
+        [Fact]
+        public void ClearEmptiesBothQueues()
+        {
+            Assert.True(share.AddNotify(Dict("cmd", IotMonitorProtocol.STARTAPP)));
+            Assert.True(share.AddMessage(Dict("cmd", IotMonitorProtocol.STARTAPP)));
+            share.ClearNotifyMQ();
+            share.ClearMessageMQ();
+            Assert.Null(share.GetNotify(300));
+            Assert.Null(share.GetMessage(300));
         }
 
         [Fact]
