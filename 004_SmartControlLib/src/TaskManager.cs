@@ -164,9 +164,10 @@ namespace SmartControlLib
                     }
                     else
                     {
-                        // With EndTime 7200, first 3600 and period 35, t = 102, so everything
-                        // shifts by 3570 seconds.
-                        int t = (EndTime - Actions.Items[0].DelayTime)/SleepTime;
+                        // The first item moves to the first period boundary at or after the current
+                        // second: with first 3600, period 35 and the clock at 3616, t = 1, so
+                        // everything shifts by 35 seconds and the next run starts at 3635.
+                        int t = (tStartTime - Actions.Items[0].DelayTime + SleepTime - 1)/SleepTime;
                         for (int i = 0; i < Actions.Items.Count; i++)
                             Actions.Items[i].DelayTime += SleepTime * t;
                     }
@@ -229,9 +230,9 @@ namespace SmartControlLib
                     string type = parajson.GetValue("type");
                     if (type != null)
                     {
-                        // Enum.Parse throws on an unknown type name, and nothing here catches it.
-                        DeviceType Type = (DeviceType)Enum.Parse(typeof(DeviceType), type);
-                        if (Type == DeviceType.SI || Type == DeviceType.SO)
+                        // An unknown type name gives no parameter value.
+                        DeviceType Type;
+                        if (Enum.TryParse(type, out Type) && (Type == DeviceType.SI || Type == DeviceType.SO))
                         {
                             byte[] array = parajson.GetValueArray("value");
                             if (array != null)

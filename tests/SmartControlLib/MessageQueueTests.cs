@@ -94,6 +94,34 @@ namespace Tests.SmartControlLib
         }
 
         [Fact]
+        public void SceneRunnerIgnoresATriggerOfUnknownType()
+        {
+            SceneTask task = new SceneTask(SmartHomeChannel.SHFLAG, scene);
+            task.Items.Add(new TaskItem { AppId = 7, DeviceType = DeviceType.SO, DelayTime = 0, Action = "vol=%%" });
+            Assert.True(task.SaveToFile());
+
+            new TaskExcuteThread(scene, apps, false, 0, 0, Dict("type", "XX", "value", "30")).ProcessTask();
+
+            Assert.Equal("vol=%%", share.GetNotify(2000).GetValue("act"));
+        }
+
+        [Fact]
+        public void TimedSceneRepeatsEveryPeriodUntilEndTime()
+        {
+            SceneTask task = new SceneTask(SmartHomeChannel.SHFLAG, scene);
+            task.Items.Add(new TaskItem { AppId = 7, DelayTime = 2, Action = "1" });
+            Assert.True(task.SaveToFile());
+            int start = (int)DateTime.Now.TimeOfDay.TotalSeconds + 1;
+
+            // Period 2 s: the item fires at start, start + 2 and start + 4, then EndTime stops the run.
+            new TaskExcuteThread(scene, apps, true, start, start + 5).ProcessTask();
+
+            int fired = 0;
+            while (share.GetNotify(300) != null) fired++;
+            Assert.Equal(3, fired);
+        }
+
+        [Fact]
         public void NotifyForAnUnknownAppidSendsNothing()
         {
             apps.NotifyDMPbyAppID(8, Dict("cmd", IotMonitorProtocol.SHACTRL));
