@@ -41,13 +41,14 @@ namespace SmartControlLib
         }
 
         /// <summary>
-        /// Sizes the buffer from the stream's full Length and reads once into it.
+        /// Stores the stream's full contents, read from its start whatever its current position.
         /// </summary>
         public void AddNameValue(string name, Stream value)
         {
-            byte[] buffer = new byte[value.Length];
-            value.Read(buffer, 0, (int)value.Length);
-            mDictionary[name] = buffer;
+            MemoryStream buffer = new MemoryStream();
+            value.Position = 0;
+            value.CopyTo(buffer);
+            mDictionary[name] = buffer.ToArray();
         }
 
         public void AddNameValue(string name, byte[] value)
@@ -230,7 +231,7 @@ namespace SmartControlLib
         /// </summary>
         public static IotDictionary ConvertBytesToIotDictionary(byte[] buffer, int _flag)
         {
-            if (buffer.Length < 8) return null;
+            if (buffer.Length < 12) return null;
             MemoryStream ms = new MemoryStream(buffer);
             int value = ReadInt(ms);
             if (_flag != value) return null;

@@ -52,6 +52,16 @@ namespace Tests.SmartControlLib
             Assert.Null(IotDictionary.ConvertBytesToIotDictionary(bad(b => b[12] = 0xFF), Flag));      // negative name length
             Assert.Null(IotDictionary.ConvertBytesToIotDictionary(bad(b => b[19] = 0x7F), Flag));      // value length past the data
         }
+
+        [Fact]
+        public void AStreamValueHoldsTheWholeStreamWhateverItsPosition()
+        {
+            MemoryStream s = new MemoryStream();
+            s.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            IotDictionary d = new IotDictionary(Flag);
+            d.AddNameValue("stream", s);
+            Assert.Equal(new byte[] { 1, 2, 3 }, d.GetValueArray("stream"));
+        }
     }
 
     public class StreamReadWriteTests
