@@ -730,19 +730,20 @@ namespace SmartControlLib
             assemblys.RemoveAt(index);
             appids.RemoveAt(index);
         }
-        public void Add(int appid, string dll)
+        /// <summary>
+        /// Returns false when the DLL cannot be loaded or holds no plug-in type; nothing is added.
+        /// </summary>
+        public bool Add(int appid, string dll)
         {
 			IMonitorSystemBase ms = null;
             Assembly classlib = null;
             String monitorsystemnamespace = "";
             try
             {
-                // Any load failure makes Add return silently, so the caller cannot tell that
-                // nothing was added.
                 classlib = Assembly.LoadFile(dll);
             }
-            catch { return; }
-            if (classlib == null) return;
+            catch { return false; }
+            if (classlib == null) return false;
 
             // The plug-in type must be named after the DLL file, e.g. "Home.dll" requires a public
             // type "Home.MonitorSystem".
@@ -751,16 +752,15 @@ namespace SmartControlLib
             if (type == null)
             {
                 classlib = null;
-                return;
+                return false;
             }
             String xmlpath = System.Windows.Forms.Application.StartupPath;
-            // The folder name differs depending on whether StartupPath ends in a backslash: for
-            // appid 5 it becomes "<startup>\iotmonitorset5" without one and
-            // "<startup>monitorsystemset5" with one.
+            // For appid 5 the folder is "<startup>\iotmonitorset5", whether or not StartupPath
+            // ends in a backslash.
             if (xmlpath.Substring(xmlpath.Length - 1) != "\\")
                 xmlpath += "\\iotmonitorset" + appid.ToString();
             else
-                xmlpath += "monitorsystemset" + appid.ToString();
+                xmlpath += "iotmonitorset" + appid.ToString();
             // The plug-in type needs a public constructor taking one string, the settings file
             // path; a missing constructor, a constructor exception or a failed cast propagates to
             // the caller and nothing is added.
@@ -772,6 +772,7 @@ namespace SmartControlLib
             monitorsystems.Add(ms);
             assemblys.Add(classlib);
             appids.Add(appid);
+            return true;
         }
     }
 }
