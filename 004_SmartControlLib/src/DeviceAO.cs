@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 
 namespace SmartControlLib
@@ -313,14 +314,14 @@ namespace SmartControlLib
             double tp_value;
             // A string that fails to parse leaves tp_value at 0.0, so a bad entry loads as zero
             // rather than throwing.
-            double.TryParse(tvalue, out tp_value);
+            double.TryParse(tvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tp_value);
             // Assigned to the field, so loading never raises OnAnalogDataChanged.
             this.aovalue = tp_value;
             tvalue = StreamReadWrite.ReadString(br);
-            double.TryParse(tvalue, out tp_value);
+            double.TryParse(tvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tp_value);
             this.aomin = tp_value;
             tvalue = StreamReadWrite.ReadString(br);
-            double.TryParse(tvalue, out tp_value);
+            double.TryParse(tvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out tp_value);
             this.aomax = tp_value;
             this.picture = StreamReadWrite.ReadString(br);
             this.dotplace = StreamReadWrite.ReadByte(br);
@@ -345,12 +346,11 @@ namespace SmartControlLib
             StreamReadWrite.WriteDouble(bw, this.Z);
             StreamReadWrite.WriteString(bw, this.unitname);
             StreamReadWrite.WriteString(bw, this.functiondescription);
-            // double.ToString() uses the current culture; a file written where the decimal mark is
-            // a comma may not parse back the same under another culture, and TryParse would then
-            // give 0.0.
-            StreamReadWrite.WriteString(bw, this.aovalue.ToString());
-            StreamReadWrite.WriteString(bw, this.aomin.ToString());
-            StreamReadWrite.WriteString(bw, this.aomax.ToString());
+            // Written and parsed in the invariant culture, so the decimal mark is always a point
+            // whatever the machine's culture.
+            StreamReadWrite.WriteString(bw, this.aovalue.ToString(CultureInfo.InvariantCulture));
+            StreamReadWrite.WriteString(bw, this.aomin.ToString(CultureInfo.InvariantCulture));
+            StreamReadWrite.WriteString(bw, this.aomax.ToString(CultureInfo.InvariantCulture));
             StreamReadWrite.WriteString(bw, this.picture);
             StreamReadWrite.WriteByte(bw, this.dotplace);
             StreamReadWrite.WriteString(bw, this.controldescription);

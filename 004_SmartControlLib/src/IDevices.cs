@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SmartControlLib
 {
@@ -751,11 +752,11 @@ namespace SmartControlLib
             // the out field to 0 instead of throwing.
             string strsa = StreamReadWrite.ReadString(br);
             // Assigning through out to the fields means loading raises no OnAnalogDataChanged.
-            double.TryParse(strsa, out aivalue);
+            double.TryParse(strsa, NumberStyles.Float, CultureInfo.InvariantCulture, out aivalue);
             strsa = StreamReadWrite.ReadString(br);
-            double.TryParse(strsa, out aimin);
+            double.TryParse(strsa, NumberStyles.Float, CultureInfo.InvariantCulture, out aimin);
             strsa = StreamReadWrite.ReadString(br);
-            double.TryParse(strsa, out aimax);
+            double.TryParse(strsa, NumberStyles.Float, CultureInfo.InvariantCulture, out aimax);
 
             picture = StreamReadWrite.ReadString(br);
             // DotPlace is a single byte in the stream, written by WriteByte in WriteToStream.
@@ -778,9 +779,9 @@ namespace SmartControlLib
             StreamReadWrite.WriteString(bw, this.functiondescription);
 
             // These three strings must stay in the order value, min, max to match ReadFromStream.
-            StreamReadWrite.WriteString(bw, this.aivalue.ToString());
-            StreamReadWrite.WriteString(bw, this.aimin.ToString());
-            StreamReadWrite.WriteString(bw, this.aimax.ToString());
+            StreamReadWrite.WriteString(bw, this.aivalue.ToString(CultureInfo.InvariantCulture));
+            StreamReadWrite.WriteString(bw, this.aimin.ToString(CultureInfo.InvariantCulture));
+            StreamReadWrite.WriteString(bw, this.aimax.ToString(CultureInfo.InvariantCulture));
 
             StreamReadWrite.WriteString(bw, picture);
             StreamReadWrite.WriteByte(bw, dotplace);

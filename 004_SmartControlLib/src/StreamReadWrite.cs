@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO;
 
@@ -151,10 +152,10 @@ namespace SmartControlLib
         {
             try
             {
-                // Stored as text using the current culture, and ReadDouble parses with the current
-                // culture too, so both ends must share number formatting; the default ToString may
-                // also not round-trip every digit.
-                String str = da.ToString();
+                // Stored as text in the invariant culture, and ReadDouble parses it the same way, so
+                // the decimal mark is a point whatever the culture; the default ToString may not
+                // round-trip every digit.
+                String str = da.ToString(CultureInfo.InvariantCulture);
                 WriteString(writer,str);
             }
             catch { }
@@ -172,7 +173,7 @@ namespace SmartControlLib
             {
                 String str = ReadString(reader);
                 // Unparsable or empty text, including from a failed read, gives 0.0.
-                return double.Parse(str);
+                return double.Parse(str, CultureInfo.InvariantCulture);
             }
             catch { return 0.0; }
         }

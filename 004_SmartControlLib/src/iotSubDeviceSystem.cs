@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -208,9 +209,9 @@ namespace SmartControlLib
             IotDictionary iotd = new IotDictionary(SmartHomeChannel.SHFLAG);
             iotd.AddNameValue("did", DID.ToString());
             iotd.AddNameValue("description", this.description);
-            iotd.AddNameValue("x", X.ToString());
-            iotd.AddNameValue("y", Y.ToString());
-            iotd.AddNameValue("z", Z.ToString());
+            iotd.AddNameValue("x", X.ToString(CultureInfo.InvariantCulture));
+            iotd.AddNameValue("y", Y.ToString(CultureInfo.InvariantCulture));
+            iotd.AddNameValue("z", Z.ToString(CultureInfo.InvariantCulture));
             iotd.AddNameValue("ieeeormacaddress", IEEEOrMacAddress);
             iotd.AddNameValue("memo", Memo);
             return iotd;
@@ -237,21 +238,21 @@ namespace SmartControlLib
             double t = 0;
             if (value != null)
             {
-                // double.TryParse uses the current culture here, and so does X.ToString() above,
-                // so both ends of a conversion must run under the same culture settings.
-                if (double.TryParse(value, out t)) X = t;
+                // Parsed in the invariant culture, as X is written above, so both ends agree
+                // whatever their culture settings.
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out t)) X = t;
             }
             value = iotd.GetValue("y");
             t = 0;
             if (value != null)
             {
-                if (double.TryParse(value, out t)) Y = t;
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out t)) Y = t;
             }
             value = iotd.GetValue("z");
             t = 0;
             if (value != null)
             {
-                if (double.TryParse(value, out t)) Z = t;
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out t)) Z = t;
             }
             value = iotd.GetValue("ieeeormacaddress");
             if (value != null)

@@ -2,10 +2,12 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using Microsoft.CSharp;
 using SmartControlLib;
 using Xunit;
@@ -111,6 +113,24 @@ namespace Tests.SmartControlLib
                 }
             }
             finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void AnalogPointsAreStoredInThePointFormWhateverTheCulture()
+        {
+            CultureInfo was = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                DeviceAO ao = new DeviceAO { AoValue = 1.5, AoMin = 0.25, AoMax = 1234.75, X = 3.5 };
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                byte[] pointForm = ao.GetBytes();
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(pointForm, ao.GetBytes());
+                DeviceAO back = new DeviceAO();
+                back.ReadFromBuffer(pointForm);
+                Assert.Equal(Model.Dump(ao), Model.Dump(back));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = was; }
         }
 
         [Fact]
