@@ -126,9 +126,8 @@ namespace SmartControlLib
         {
             try
             {
-                // A null string throws inside the try, so nothing at all is written, not even a
-                // length, and the stream falls out of step for the reader.
-                byte[] buffer = Encoding.UTF8.GetBytes(str);
+                // A null string is written as an empty one, so it reads back as "".
+                byte[] buffer = Encoding.UTF8.GetBytes(str ?? "");
                 int len = buffer.Length;
                 WriteInt(writer,len);
                 writer.Write(buffer, 0, len);
