@@ -55,8 +55,7 @@ namespace SmartControlLib
         }
 
         /// <summary>
-        /// There is no end-of-file check here. A short file ends reading through the empty catch,
-        /// keeping the items read so far.
+        /// Reading stops at end of file or through the empty catch, keeping the items read so far.
         /// </summary>
         public void LoadFromFile()
         {
@@ -79,6 +78,7 @@ namespace SmartControlLib
             {
                 for (int i = 0; i < count; i++)
                 {
+                    if (fs.Position >= fs.Length) break;
                     TaskItem item = new TaskItem();
                     item.ReadFromStream(br);
                     Items.Add(item);

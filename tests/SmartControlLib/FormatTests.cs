@@ -121,6 +121,8 @@ namespace Tests.SmartControlLib
                 fromBytes.ReadFromBuffer(source.GetBytes());
                 Assert.Equal(Model.Dump(source), Model.Dump(copy));
                 Assert.Equal(Model.Dump(source), Model.Dump(fromBytes));
+                File.WriteAllBytes(file, File.ReadAllBytes(file).Take(8 + scene.Items[0].GetBytes().Length).ToArray());   // cut after the first item
+                Assert.Equal(new[] { Model.Dump(scene.Items[0]) }, new SceneTask(11, file).Items.Select(Model.Dump));
 
                 ScenePlans plans = new ScenePlans(21, file);
                 for (int i = 0; i < 3; i++) plans.Items.Add(Model.Fill(new ScenePlansItem(), i));
