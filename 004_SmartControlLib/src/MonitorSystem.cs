@@ -249,9 +249,10 @@ namespace SmartControlLib
             }
             else
             {
+                FileStream fs = null;
                 try
                 {
-                    FileStream fs = new FileStream(filename, FileMode.Open);
+                    fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
                     ReadFromStream(br);
                     br.Close();
@@ -261,6 +262,10 @@ namespace SmartControlLib
                 }
                 catch
                 {
+                }
+                finally
+                {
+                    if (fs != null) fs.Dispose();
                 }
             }
         }
@@ -272,10 +277,11 @@ namespace SmartControlLib
         {
             //没有文件名，直接退出
             if (FileName == "" || FileName == null) return;
+            FileStream fs = null;
             try
             {
                 // FileMode.Create replaces any existing file with the new contents.
-                FileStream fs = new FileStream(FileName, FileMode.Create);
+                fs = new FileStream(FileName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8);
                 WriteToStream(bw);
                 bw.Close();
@@ -285,6 +291,10 @@ namespace SmartControlLib
             }
             catch
             {
+            }
+            finally
+            {
+                if (fs != null) fs.Dispose();
             }
         }
 

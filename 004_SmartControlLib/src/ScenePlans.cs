@@ -33,9 +33,10 @@ namespace SmartControlLib
         /// </summary>
         public bool SaveToFile()
         {
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(FileName, FileMode.Create);
+                fs = new FileStream(FileName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8);
 
                 StreamReadWrite.WriteInt(bw, Flag);
@@ -57,6 +58,10 @@ namespace SmartControlLib
             {
                 return false;
             }
+            finally
+            {
+                if (fs != null) fs.Dispose();
+            }
         }
         /// <summary>
         /// A missing file or a wrong flag leaves Items empty. Reading stops at end of file or on
@@ -68,7 +73,7 @@ namespace SmartControlLib
             if (!File.Exists(FileName)) return;
             // Unlike SaveToFile, this method has no try, so failures to open the file or read the
             // header propagate.
-            FileStream fs = new FileStream(FileName, FileMode.Open);
+            FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
 
             int flag = StreamReadWrite.ReadInt(br);

@@ -34,9 +34,10 @@ namespace SmartControlLib
 
         public bool SaveToFile()
         {
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(FileName, FileMode.Create);
+                fs = new FileStream(FileName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8);
 
                 StreamReadWrite.WriteInt(bw, Flag);
@@ -52,6 +53,10 @@ namespace SmartControlLib
             {
                 return false;
             }
+            finally
+            {
+                if (fs != null) fs.Dispose();
+            }
         }
 
         /// <summary>
@@ -61,7 +66,7 @@ namespace SmartControlLib
         {
             Items.Clear();
             if (!File.Exists(FileName)) return;
-            FileStream fs = new FileStream(FileName, FileMode.Open);
+            FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
 
             int flag = StreamReadWrite.ReadInt(br);

@@ -30,9 +30,10 @@ namespace SmartControlLib
         }
         public bool SaveToFile()
         {
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(FileName, FileMode.Create);
+                fs = new FileStream(FileName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8);
 
                 StreamReadWrite.WriteInt(bw, Flag);
@@ -56,6 +57,10 @@ namespace SmartControlLib
             {
                 return false;
             }
+            finally
+            {
+                if (fs != null) fs.Dispose();
+            }
         }
         /// <summary>
         /// Same rules as the scene plan file: a wrong flag gives an empty list, and a read failure
@@ -65,7 +70,7 @@ namespace SmartControlLib
         {
             Items.Clear();
             if (!File.Exists(FileName)) return;
-            FileStream fs = new FileStream(FileName, FileMode.Open);
+            FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
 
             int flag = StreamReadWrite.ReadInt(br);

@@ -67,10 +67,10 @@ namespace SmartControlLib
             }
         }
         /// <summary>
-        /// FileMode.Create truncates an existing file. Any write exception is swallowed, and the
-        /// writer and file are then left open.
+        /// FileMode.Create truncates an existing file. Any write exception gives false, and the
+        /// file is closed either way.
         /// </summary>
-        public void SaveToFile(string filename)
+        public bool SaveToFile(string filename)
         {
             FileStream fs = new FileStream(filename, FileMode.Create);
             BinaryWriter bw = new BinaryWriter(fs, Encoding.UTF8);
@@ -79,8 +79,10 @@ namespace SmartControlLib
                 this.WriteToStream(bw);
                 bw.Close(); bw.Dispose();
                 fs.Close(); fs.Dispose();
+                return true;
             }
-            catch { }
+            catch { return false; }
+            finally { fs.Dispose(); }
         }
 
 
@@ -117,7 +119,7 @@ namespace SmartControlLib
             {
                 return;
             }
-            FileStream fs = new FileStream(filename, FileMode.Open);
+            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
             try
             {
@@ -126,6 +128,7 @@ namespace SmartControlLib
                 fs.Close(); fs.Dispose();
             }
             catch { }
+            finally { fs.Dispose(); }
         }
         /// <summary>
         /// If the buffer is truncated, the exception is swallowed and the object stays partly

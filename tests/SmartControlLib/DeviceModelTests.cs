@@ -116,6 +116,23 @@ namespace Tests.SmartControlLib
         }
 
         [Fact]
+        public void AFileOpenForReadingStillLoadsAndAFailedSaveReportsFalse()
+        {
+            string file = Model.TempFile();
+            try
+            {
+                MonitorSystemBase built = Model.BuildTree(file);
+                built.SaveToFile();
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal(Model.Dump(built), Model.Dump(new MonitorSystemBase(file)));
+                }
+                Assert.False(new iotSubDeviceSystem().SaveToFile("/dev/full"));   // disk full
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
         public void AnalogPointsAreStoredInThePointFormWhateverTheCulture()
         {
             CultureInfo was = Thread.CurrentThread.CurrentCulture;
