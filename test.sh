@@ -12,7 +12,7 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/5672) 2>/dev/null; then
     timeout 120 bash -c 'until (exec 3<>/dev/tcp/127.0.0.1/5672) 2>/dev/null; do sleep 1; done'
 fi
 # stubs/win32 stands in for kernel32/advapi32/user32 (ShutDownWindows): Mono finds it as libuser32.so and
-# libadvapi32.so on LD_LIBRARY_PATH, and kernel32's GetCurrentProcess through LD_PRELOAD.
+# libadvapi32.so on LD_LIBRARY_PATH, and kernel32's GetCurrentProcess and CloseHandle through LD_PRELOAD.
 win32="$PWD/stubs/win32/bin"
 mkdir -p "$win32"
 gcc -shared -fPIC -o "$win32/libuser32.so" stubs/win32/win32.c
