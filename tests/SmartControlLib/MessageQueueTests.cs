@@ -20,7 +20,7 @@ namespace Tests.SmartControlLib
 
         public MessageQueueTests()
         {
-            // ShareMemory.Init cannot finish under Mono, so the queue is made here.
+            // ShareMemory.Init cannot finish under Mono, so the queues are made here.
             share.mqnotifyfn = @".\Private$\" + Guid.NewGuid().ToString("N") + "Notify";
             MessageQueue.Create(share.mqnotifyfn);
             share.mqmessagefn = @".\Private$\" + Guid.NewGuid().ToString("N") + "Message";
