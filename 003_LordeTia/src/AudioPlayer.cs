@@ -469,15 +469,15 @@ namespace LordeTia
         {
             CloseWaveOut();
             int latency = 100;
-            bool exclusive = false;
+            bool useEventSync = false;
             try
             {
                 if (Environment.OSVersion.Version.Major >= 6)
                 {
                     AudioClientShareMode shareMode = AudioClientShareMode.Shared;
-                    // The second argument is named exclusive but is passed to WasapiOut's
-                    // event-sync parameter, which is false here, with 100 ms latency.
-                    waveOut = new WasapiOut(audioDevice, shareMode, exclusive, latency);
+                    // Shared mode without event sync (WasapiOut then waits by sleeping), with
+                    // 100 ms latency.
+                    waveOut = new WasapiOut(audioDevice, shareMode, useEventSync, latency);
                 }
                 else //XP system
                 {
