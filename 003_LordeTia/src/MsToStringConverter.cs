@@ -32,26 +32,26 @@ namespace LordeTia
         private int HHMMSSmmmStringToMs(string hhmmssmmm)
         {
             //自通用字串格式hh:mm:ss.mmm转化为不定型数值格式ms
-            string[] hour = hhmmssmmm.Split(new char[] { ':', '：' });
-            if (hour.Length == 1)
+            string[] fields = hhmmssmmm.Split(new char[] { ':', '：' });
+            if (fields.Length == 1)
             {
-                return SSMMStringToMs(hour[0]);
+                return SSMMStringToMs(fields[0]);
             }
-            else if (hour.Length == 2)
+            else if (fields.Length == 2)
             {
                 int min = 0;
                 // A field that cannot be parsed counts as 0, so bad input turns into a smaller
                 // time instead of an error.
-                int.TryParse(hour[0], out min);
-                return min * 60000 + SSMMStringToMs(hour[1]);
+                int.TryParse(fields[0], out min);
+                return min * 60000 + SSMMStringToMs(fields[1]);
             }
             else 
             {
                 int h = 0;
-                int.TryParse(hour[0], out h);
+                int.TryParse(fields[0], out h);
                 int min = 0;
-                int.TryParse(hour[1], out min);
-                return h * 3600000 + min * 60000 + SSMMStringToMs(hour[2]);
+                int.TryParse(fields[1], out min);
+                return h * 3600000 + min * 60000 + SSMMStringToMs(fields[2]);
             }                                
         }
         private int SSMMStringToMs(string ssmmm)
