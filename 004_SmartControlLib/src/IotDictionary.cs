@@ -139,7 +139,7 @@ namespace SmartControlLib
         /// <summary>
         /// Writes the int most significant byte first, to match ReadInt.
         /// </summary>
-        private void WritwInt(Stream stream, int i)
+        private void WriteInt(Stream stream, int i)
         {
             stream.WriteByte((byte)((i >> 24) & 0xFF));
             stream.WriteByte((byte)((i >> 16) & 0xFF));
@@ -153,20 +153,20 @@ namespace SmartControlLib
         public byte[] GetBytes()
         {
             MemoryStream ms = new MemoryStream();
-            WritwInt(ms, flag);
+            WriteInt(ms, flag);
             // Placeholder for the total length, which is patched into bytes 4 to 7 once the size
             // is known.
-            WritwInt(ms, 0);
-            WritwInt(ms, mDictionary.Count);
+            WriteInt(ms, 0);
+            WriteInt(ms, mDictionary.Count);
             foreach (string name in mDictionary.Keys)
             {
                 byte[] data = Encoding.UTF8.GetBytes(name);
                 int len = data.Length;
-                WritwInt(ms, len);
+                WriteInt(ms, len);
                 ms.Write(data, 0, len);
                 data = mDictionary[name];
                 len = data.Length;
-                WritwInt(ms, len);
+                WriteInt(ms, len);
                 ms.Write(data, 0, len);
             }
             byte[] buffer = ms.ToArray();
