@@ -187,9 +187,9 @@ namespace SmartControlLib
             {
                 for (int i = 0; i < AODevices.Count; i++)
                 {
-                    IDeviceAO TheAIDevice = AODevices[i];
-                    string strfmt = "({0}){1:f" + TheAIDevice.DotPlace.ToString() + "}{2}";
-                    state += string.Format(strfmt, TheAIDevice.SDID, TheAIDevice.AoValue, TheAIDevice.UnitName);
+                    IDeviceAO TheAODevice = AODevices[i];
+                    string strfmt = "({0}){1:f" + TheAODevice.DotPlace.ToString() + "}{2}";
+                    state += string.Format(strfmt, TheAODevice.SDID, TheAODevice.AoValue, TheAODevice.UnitName);
                     if (i < AODevices.Count - 1) state += "， ";
                 }
             }
