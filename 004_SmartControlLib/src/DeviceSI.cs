@@ -188,11 +188,11 @@ namespace SmartControlLib
                     {
                         for (int i = 0; i < b1.Length; i++)
                         {
-                            if ((int)b1[i] != (int)b2[i])
+                            if (b1[i] != b2[i])
                             {
                                 // Bytes are promoted to int, so e.g. 0x10 - 0x20 gives -16 with no
                                 // wrap.
-                                retval = (int)(b1[i] - b2[i]);
+                                retval = b1[i] - b2[i];
                                 break;
                             }
                         }
