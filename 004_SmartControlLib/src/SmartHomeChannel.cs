@@ -33,7 +33,7 @@ namespace SmartControlLib
         /// 99 matches CommMode.UNKNOW. ToIotDictionary casts the value to byte before naming it, so
         /// a value outside 0 to 255 wraps.
         /// </summary>
-        public int CommMode = 99;
+        public int CommMode = (int)SmartControlLib.CommMode.UNKNOW;
         /// <summary>
         /// ByValTStr fixes each string's marshalled size, including its terminator. With SizeConst
         /// 32, at most 31 characters survive marshalling.
