@@ -374,7 +374,7 @@ namespace SmartControlLib
         /// <returns>信息</returns>
         private string[] GetAllAppInfo()
         {
-            // Always returns an empty array in the code shown.
+            // Always returns an empty array.
             List<string> list = new List<string>();
             return list.ToArray();
         }
