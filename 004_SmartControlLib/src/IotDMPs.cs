@@ -75,9 +75,9 @@ namespace SmartControlLib
             // returning null as soon as one level has no match.
             List<IDeviceSystemBase> list = ms.DeviceSystems.Where(x => x.DSID == DSID).ToList();
             if (list.Count == 0) return null;
-            List<ISubDeviceSystemBase> list2 = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
-            if (list2.Count == 0) return null;
-            return list2[0];
+            List<ISubDeviceSystemBase> subsystems = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
+            if (subsystems.Count == 0) return null;
+            return subsystems[0];
         }
         //通过设备ID、子设备系统的ID、设备ID获得设备
         /// <summary>
@@ -96,11 +96,11 @@ namespace SmartControlLib
             {
                 List<IDeviceSystemBase> list = ms.DeviceSystems.Where(x => x.DSID == DSID).ToList();
                 if (list.Count == 0) return null;
-                List<ISubDeviceSystemBase> list2 = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
-                if (list2.Count == 0) return null;
-                List<IDevice> list3 = list2[0].Devices.Where(x => x.DID == DID).ToList();
-                if (list3.Count == 0) return null;
-                return list3[0];
+                List<ISubDeviceSystemBase> subsystems = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
+                if (subsystems.Count == 0) return null;
+                List<IDevice> devices = subsystems[0].Devices.Where(x => x.DID == DID).ToList();
+                if (devices.Count == 0) return null;
+                return devices[0];
             }
             catch { return null; }
         }
@@ -122,11 +122,11 @@ namespace SmartControlLib
                 if (ms == null) return null;
                 List<IDeviceSystemBase> list = ms.DeviceSystems.Where(x => x.DSID == DSID).ToList();
                 if (list.Count == 0) return null;
-                List<ISubDeviceSystemBase> list2 = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
-                if (list2.Count == 0) return null;
-                List<IDevice> list3 = list2[0].Devices.Where(x => x.DID == DID).ToList();
-                if (list3.Count == 0) return null;
-                return list3[0];
+                List<ISubDeviceSystemBase> subsystems = list[0].SubDeviceSystems.Where(x => x.SSID == SSID).ToList();
+                if (subsystems.Count == 0) return null;
+                List<IDevice> devices = subsystems[0].Devices.Where(x => x.DID == DID).ToList();
+                if (devices.Count == 0) return null;
+                return devices[0];
             }
             catch { return null; }
         }
