@@ -628,7 +628,7 @@ namespace SmartControlLib
         {
             for (int i = 0; i < SmartHomeChannels.Count; i++)
             {
-                if (SmartHomeChannels[i].appid == (int)appid)
+                if (SmartHomeChannels[i].appid == appid)
                     return i;
             }
             return -1;
