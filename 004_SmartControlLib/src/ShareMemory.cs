@@ -666,8 +666,8 @@ namespace SmartControlLib
                 if (SmartHomeChannels[i].appid == smarthomeid)
                 {
 
-                    SmartHomeChannel ix = ReadSmartHomeInfo(i);
-                    return ix.loaded;
+                    SmartHomeChannel channel = ReadSmartHomeInfo(i);
+                    return channel.loaded;
                 }
             }
             return false;
@@ -884,8 +884,8 @@ namespace SmartControlLib
             {
                 fs = new FileStream(Filename, FileMode.Open);
                 br = new BinaryReader(fs, Encoding.UTF8);
-                int x = StreamReadWrite.ReadInt(br);
-                for (int i = 0; i < x; i++)
+                int count = StreamReadWrite.ReadInt(br);
+                for (int i = 0; i < count; i++)
                 {
                     int ID = StreamReadWrite.ReadInt(br);
                     // A failed add stops loading; the remaining records are not read.
