@@ -90,16 +90,16 @@ namespace SmartControlLib
             if (Actions.Items.Count == 0)
                 return;
             if(Actions.Timed)
-                ExcuteTimedTask();
+                ExecuteTimedTask();
             else
-                ExcuteNotimedTask();
+                ExecuteNotimedTask();
         }
 
         /// <summary>
         /// Rewrites each DelayTime in place into an absolute second of the day, so an instance can
         /// run only once.
         /// </summary>
-        void ExcuteTimedTask()
+        void ExecuteTimedTask()
         {
             tStartTime = (int)DateTime.Now.TimeOfDay.TotalSeconds;
             int tDelayTime = Actions.Items[0].DelayTime;
@@ -131,7 +131,7 @@ namespace SmartControlLib
                         if (Actions.Items[i].DelayTime == tStartTime)
                         {
                             TaskItem item = Actions.Items[i];
-                            ExcuteOneTaskItem(item);
+                            ExecuteOneTaskItem(item);
                             Thread.Sleep(100);
                             Application.DoEvents();
                         }
@@ -180,12 +180,12 @@ namespace SmartControlLib
         /// Runs the items in order. After each one it waits DelayTime seconds in one-second steps,
         /// keeping messages pumped.
         /// </summary>
-        void ExcuteNotimedTask()
+        void ExecuteNotimedTask()
         {
             for (int i = 0; i < Actions.Items.Count; i++)
             {
                 TaskItem item = Actions.Items[i];
-                ExcuteOneTaskItem(item);
+                ExecuteOneTaskItem(item);
                 Thread.Sleep(100);
                 Application.DoEvents();
                 if (item.DelayTime > 0)
@@ -201,7 +201,7 @@ namespace SmartControlLib
         /// <summary>
         /// Builds an SHACTRL message for the item's monitor app and sends it by AppId.
         /// </summary>
-        void ExcuteOneTaskItem(TaskItem item)
+        void ExecuteOneTaskItem(TaskItem item)
         {
             json.Clear();
             json.AddNameValue("cmd", IotMonitorProtocol.SHACTRL);
