@@ -205,8 +205,8 @@ namespace SmartControlLib
         {
             json.Clear();
             json.AddNameValue("cmd", IotMonitorProtocol.SHACTRL);
-            int i = (int)item.AppId;
-            json.AddNameValue("dmid", i.ToString());
+            int appid = (int)item.AppId;
+            json.AddNameValue("dmid", appid.ToString());
             json.AddNameValue("dsid", item.DSID.ToString());
             json.AddNameValue("ssid", item.SSID.ToString());
             json.AddNameValue("did", item.DevieID.ToString());
@@ -234,9 +234,9 @@ namespace SmartControlLib
                         DeviceType Type;
                         if (Enum.TryParse(type, out Type) && (Type == DeviceType.SI || Type == DeviceType.SO))
                         {
-                            byte[] array = parajson.GetValueArray("value");
-                            if (array != null)
-                                value = Encoding.UTF8.GetString(array);
+                            byte[] bytes = parajson.GetValueArray("value");
+                            if (bytes != null)
+                                value = Encoding.UTF8.GetString(bytes);
                         }
                     }
                 }
@@ -254,7 +254,7 @@ namespace SmartControlLib
             {
                 json.AddNameValue("act", item.Action);
             }
-            monitorApps.NotifyDMPbyAppID(i, json);
+            monitorApps.NotifyDMPbyAppID(appid, json);
         }
     }
 }
