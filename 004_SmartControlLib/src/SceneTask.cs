@@ -194,13 +194,13 @@ namespace SmartControlLib
         /// </summary>
         static public void StringToTaskItem(ref TaskItem item, string sub)
         {
-            string[] sss = sub.Split(',');
+            string[] fields = sub.Split(',');
 
             try
             {
-                DeviceType d = (DeviceType)Enum.Parse(typeof(DeviceType), sss[1]);
+                DeviceType d = (DeviceType)Enum.Parse(typeof(DeviceType), fields[1]);
                 item.DeviceType = d;
-                item.SubDevieID = (UInt16)int.Parse(sss[0]);
+                item.SubDevieID = (UInt16)int.Parse(fields[0]);
             }
             catch
             {
