@@ -97,9 +97,9 @@ namespace SmartControlLib
                     // failure stays in the list with partial ranges.
                     Items.Add(item);
                     item.TaskName = StreamReadWrite.ReadString(br);
-                    int lc = StreamReadWrite.ReadInt(br);
+                    int rangeCount = StreamReadWrite.ReadInt(br);
 
-                    for (int k = 0; k < lc; k++)
+                    for (int k = 0; k < rangeCount; k++)
                     {
                         var time = new TimeRange();
                         time.StartTime = StreamReadWrite.ReadInt(br);
