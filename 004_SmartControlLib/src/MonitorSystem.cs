@@ -602,9 +602,9 @@ namespace SmartControlLib
         public SubDeviceSystemBase NewSubDeviceSystem()
         {
             // The new subsystem inherits DSID and owner but is not added to SubDeviceSystems.
-            SubDeviceSystemBase disb = new SubDeviceSystemBase(this);
-            disb.DSID = this.DSID;
-            return disb;
+            SubDeviceSystemBase sdsb = new SubDeviceSystemBase(this);
+            sdsb.DSID = this.DSID;
+            return sdsb;
         }
 
 
