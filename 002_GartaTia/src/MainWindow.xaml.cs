@@ -83,7 +83,7 @@ namespace GartaTia
         DispatcherTimer timer = new DispatcherTimer();
         DispatcherTimer tmCheck = new DispatcherTimer();
 
-        Boolean isDraging = false;
+        Boolean isDragging = false;
 
         private int prevRowIndex;
 
@@ -351,10 +351,10 @@ namespace GartaTia
 
         void mAudioPlayer_OnVoiceSpeechCompleted(object sender, StoppedEventArgs e)
         {
-            DealVoiceSpeechhCompleted();
+            DealVoiceSpeechCompleted();
         }
 
-        private void DealVoiceSpeechhCompleted()
+        private void DealVoiceSpeechCompleted()
         {
             IsPlayingVoice = false;
             lbHint.Text = DateWeekTool.NowTimeString() + "语音提示完毕";
@@ -559,16 +559,16 @@ namespace GartaTia
             {
                 mAudioPlayer.CurrentTime = (int)sliderProgress.Value;
             }
-            isDraging = false;
+            isDragging = false;
         }
         private void position_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
-            isDraging = true;
+            isDragging = true;
         }
 
         //参数为文件路径
         //返回值为：时间秒数，毫秒
-        public int CaculateDuration(String file)
+        public int CalculateDuration(String file)
         {
             AudioPlayer ap = GetFreeAudioPlayer();
             return ap.GetAudioFileDuration(file);
@@ -700,7 +700,7 @@ namespace GartaTia
             if (mAudioPlayer.PlaybackState == PlaybackState.Playing)
             {
                 lbTime.Text = DateWeekTool.MsToTimeStringMMSSmmm(mAudioPlayer.CurrentTime);
-                if (!isDraging)
+                if (!isDragging)
                     sliderProgress.Value = mAudioPlayer.CurrentTime;
                 reminder = mAudioPlayer.Duration - mAudioPlayer.CurrentTime;
                 if (reminder < 0) reminder = 0;
@@ -728,7 +728,7 @@ namespace GartaTia
                     return;
                 else
                 {
-                    DealVoiceSpeechhCompleted();
+                    DealVoiceSpeechCompleted();
                     IsPlayingVoice = false;
                 }
             }
@@ -752,7 +752,7 @@ namespace GartaTia
                         Stop();
                         NotifySHMDOState();
                         Delayms(200);
-                        NotifyExcuteTask();
+                        NotifyExecuteTask();
                     }
             }
         }
@@ -940,7 +940,7 @@ namespace GartaTia
 
         private void DealClock(int second)
         {
-            int next = ClcokArrived(second);
+            int next = ClockArrived(second);
             if (next < 0) return;
             PlayClock(clockPlan.Items[next]);
         }
@@ -1146,7 +1146,7 @@ namespace GartaTia
             {
                 MusicItem item = new MusicItem();
                 item.FileName = fn;
-                item.Duration = CaculateDuration(item.FileName);
+                item.Duration = CalculateDuration(item.FileName);
                 if (item.Duration == 0)
                 {
                     continue;
@@ -1209,7 +1209,7 @@ namespace GartaTia
             editMusics.FileName = sfd.FileName;
             SaveMusicList();
         }
-        private int ClcokArrived(int jmsecond)
+        private int ClockArrived(int jmsecond)
         {
             int second = jmsecond % 86400;
             for (int i = 0; i < clockPlan.Items.Count; i++)
@@ -2310,7 +2310,7 @@ namespace GartaTia
                 {
                     MusicItem item = new MusicItem();
                     item.FileName = fn2;
-                    item.Duration = CaculateDuration(item.FileName);
+                    item.Duration = CalculateDuration(item.FileName);
                     if (item.Duration == 0)
                     {
                         continue;
@@ -2773,7 +2773,7 @@ namespace GartaTia
             { }
         }
 
-        private void NotifyExcuteTask()
+        private void NotifyExecuteTask()
         {
             if (taskname == "") return;
             IotDictionary jd = new IotDictionary(SmartHomeChannel.SHFLAG);
