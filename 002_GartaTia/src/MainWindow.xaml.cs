@@ -1374,8 +1374,8 @@ namespace GartaTia
 
         private void LoadTodayVoicelist()
         {
-            string todayclocklist = getTodayList(DateTime.Now.Date, "voice", "VoiceList.voice");
-            LoadVoiceFile(todayclocklist);
+            string todayvoicelist = getTodayList(DateTime.Now.Date, "voice", "VoiceList.voice");
+            LoadVoiceFile(todayvoicelist);
         }
 
         private void LoadVoiceFile(string fn)
