@@ -1582,8 +1582,7 @@ namespace GartaTia
 
             dgMusic.SelectedIndex = prevRowIndex;
 
-            DragDropEffects dragdropeffects = DragDropEffects.Move;
-            if (DragDrop.DoDragDrop(dgMusic, editMusics.Items[prevRowIndex], dragdropeffects)
+            if (DragDrop.DoDragDrop(dgMusic, editMusics.Items[prevRowIndex], DragDropEffects.Move)
                 != DragDropEffects.None)
             {
                 dgMusic.SelectedItem = editMusics.Items[prevRowIndex];
@@ -2924,8 +2923,7 @@ namespace GartaTia
             else if (subid == "1")
             {
                 string dirpath = AppDomain.CurrentDomain.BaseDirectory + "PlayList";                
-                string filterei = "*.music";
-                string[] files = Directory.GetFiles(dirpath, filterei);
+                string[] files = Directory.GetFiles(dirpath, "*.music");
                 string appid = AppId.ToString();                    
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -2951,8 +2949,7 @@ namespace GartaTia
                 for (int i = 0; i < AllMusics.Items.Count; i++)
                     musiclist += string.Format("({0}){1}\r\n",i+1, Path.GetFileName(AllMusics.Items[i].FileName));
                 string dirpath = AppDomain.CurrentDomain.BaseDirectory + "PlayList";
-                string filterei = "*.music";
-                string[] files = Directory.GetFiles(dirpath, filterei);
+                string[] files = Directory.GetFiles(dirpath, "*.music");
                 string appid = AppId.ToString();                
                 for (int i = 0; i < files.Length; i++)
                 {
