@@ -328,15 +328,15 @@ namespace GartaTia
         /// <returns></returns>
         static public ClockList Load(string FileName, bool female = true)
         {
-            ClockList reg = null;
+            ClockList list = null;
             // With no file, the list is built from scratch as 48 default slots. Nothing is written
             // until Save.
             if (!File.Exists(FileName))
             {
-                reg = new ClockList(FileName);
-                reg.FileName = FileName;
-                reg.LegalSects(female);
-                return reg;
+                list = new ClockList(FileName);
+                list.FileName = FileName;
+                list.LegalSects(female);
+                return list;
             }
             XmlSerializer serializer = new XmlSerializer(typeof(ClockList));
             try
@@ -345,19 +345,19 @@ namespace GartaTia
                 {
                     // If the XML is not a ClockList, the cast gives null, the next line throws,
                     // and the catch block returns the defaults.
-                    reg = serializer.Deserialize(XmlReader.Create(file)) as ClockList;
-                    reg.FileName = FileName;
+                    list = serializer.Deserialize(XmlReader.Create(file)) as ClockList;
+                    list.FileName = FileName;
                     // Loaded lists of any length are brought back to 48 slots here.
-                    reg.LegalSects(female);
-                    return reg;
+                    list.LegalSects(female);
+                    return list;
                 }
             }
             catch
             {
-                reg = new ClockList(FileName);
-                reg.FileName = FileName;
-                reg.LegalSects(female);
-                return reg;
+                list = new ClockList(FileName);
+                list.FileName = FileName;
+                list.LegalSects(female);
+                return list;
             }
         }
     }

@@ -282,32 +282,32 @@ namespace GartaTia
         /// <returns></returns>
         static public VoiceList Load(string FileName)
         {
-            VoiceList reg = null;
+            VoiceList list = null;
             // Unlike ClockList, a missing file gives an empty list, with no default items.
             if (!File.Exists(FileName))
             {
-                reg = new VoiceList(FileName);
-                reg.FileName = FileName;
-                return reg;
+                list = new VoiceList(FileName);
+                list.FileName = FileName;
+                return list;
             }
             XmlSerializer serializer = new XmlSerializer(typeof(VoiceList));
             try
             {
                 using (FileStream file = File.Open(FileName, FileMode.Open, FileAccess.Read))
                 {
-                    // A file that deserializes to something other than VoiceList leaves reg null;
+                    // A file that deserializes to something other than VoiceList leaves list null;
                     // the next line throws and the catch returns an empty list. Items are not
                     // sorted or renumbered on load.
-                    reg = serializer.Deserialize(XmlReader.Create(file)) as VoiceList;
-                    reg.FileName = FileName;
-                    return reg;
+                    list = serializer.Deserialize(XmlReader.Create(file)) as VoiceList;
+                    list.FileName = FileName;
+                    return list;
                 }
             }
             catch
             {
-                reg = new VoiceList(FileName);
-                reg.FileName = FileName;
-                return reg;
+                list = new VoiceList(FileName);
+                list.FileName = FileName;
+                return list;
             }
         }
                 
