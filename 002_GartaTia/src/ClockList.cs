@@ -275,19 +275,19 @@ namespace GartaTia
                     i++;
                     continue;
                 }
-                ClockItem item1 = Items[i];
+                ClockItem slot = Items[i];
 
                 int t = i * 30 * 60;                    //插播时段起始时间，30分钟
 
                 int f = t / 60 % 60;
 
                 if (female)
-                    item1.FileName =
+                    slot.FileName =
                     string.Format(@"ClockFile\Female\{0:00}{1:00}.mp3",
                     t / 3600,
                     f);
                 else
-                    item1.FileName =
+                    slot.FileName =
                     string.Format(@"ClockFile\Male\{0:00}{1:00}.mp3",
                     t / 3600,
                     f);
