@@ -71,24 +71,21 @@ namespace CommTools
         /// </summary>
         public static void Reboot()
         {
-            // 6 is EWX_REBOOT | EWX_FORCE.
-            DoExitWin(6);
+            DoExitWin(EWX_REBOOT | EWX_FORCE);
         }
         /// <summary>
         /// 关机
         /// </summary>
         public static void PowerOff()
         {
-            // 12 is EWX_POWEROFF | EWX_FORCE.
-            DoExitWin(12);
+            DoExitWin(EWX_POWEROFF | EWX_FORCE);
         }
         /// <summary>
         /// 用户注销
         /// </summary>
         public static void LogOff()
         {
-            // 4 is EWX_LOGOFF | EWX_FORCE.
-            DoExitWin(4);
+            DoExitWin(EWX_LOGOFF | EWX_FORCE);
         }
         /// <summary>
         /// 延时一定时间后关机
