@@ -269,7 +269,7 @@ namespace SmartControlLib
         }
         public event AnalogDataChanged OnAnalogDataChanged;
         /// <summary>
-        /// Fields are assigned directly here, so no handler can be attached yet and AoValue = 0.0
+        /// No handler can be attached yet here, and AoValue = 0.0
         /// matches the default and fires nothing.
         /// </summary>
         public DeviceAO()

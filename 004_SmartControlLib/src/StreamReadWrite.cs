@@ -185,8 +185,7 @@ namespace SmartControlLib
         {
             try
             {
-                // BinaryReader.ReadByte returns 0 to 255, so the sign fix-ups below never run; end
-                // of stream throws and gives 0.
+                // End of stream throws and gives 0.
                 int b = reader.ReadByte();
                 return (byte)b;
             }
