@@ -846,7 +846,7 @@ namespace LordeTia
         }
         #endregion
 
-        #region Some public Statci Functions
+        #region Some public Static Functions
         /// <summary>
         /// Builds a name in the temp folder as name.wav, then name(1).wav, name(2).wav and so on,
         /// up to the first free one. No file is created here, so another writer could still take
